@@ -22,20 +22,6 @@ namespace Nanobot.Core
         Hero,
     }
 
-    public enum ChatKind
-    {
-        System,
-        Player,
-    }
-
-    public enum CombatOutcome
-    {
-        TargetDestroyed,
-        AttackerDestroyed,
-        BothDestroyed,
-        NoEffect,
-    }
-
     public enum EffectAction
     {
         ModifyStat,

@@ -232,10 +232,10 @@ namespace Nanobot.Core
         {
             foreach (EffectDefinition e in destroyed.Card.Definition.Effects)
             {
-                if (e.Trigger != Trigger.Destroyed) continue;
-                if (e.Target != TargetMode.DestroyerCard || destroyer == null) continue;
+                if (e.Trigger != EffectTrigger.OnDestroyed) continue;
+                if (e.Target != EffectTarget.Destroyer || destroyer == null) continue;
                 if (!destroyerOwner.FieldCards.Contains(destroyer)) continue;
-                if (e.Action != ActionType.StatModifier) continue;
+                if (e.Action != EffectAction.ModifyStat) continue;
 
                 var source = new Msg("effect.source", destroyed.Card.Definition);
                 // Zero or less lasts the whole duel. Otherwise this is the last round the modifier
