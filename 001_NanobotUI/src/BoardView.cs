@@ -372,7 +372,7 @@ namespace Nanobot.UI
 
             _detailText = Ui.Label(root, "Detail", 17, TextAnchor.LowerLeft, _theme.MutedText,
                                    1600f, 300f, 300f, 320f);
-            _preview = CardFace.Create(root, "Preview", 1608f, 636f, 284f, 420f, large: true, theme: _theme);
+            _preview = CardFace.Create(root, "Preview", 1608f, 636f, 284f, 420f, true, false, _theme);
             _preview.Root.gameObject.SetActive(false);
 
             _lab = new LabView(root, _theme, _config, () => _profile, OnProfileChanged, CloseLab);
@@ -661,11 +661,11 @@ namespace Nanobot.UI
 
         private static Msg DescribeResult(CardDefinition attacker, CardDefinition target, CombatResult r) => r.Outcome switch
         {
-            CombatOutcome.AttackerWins => r.DamageToDefenderPlayer > 0
+            CombatOutcome.TargetDestroyed => r.DamageToDefenderPlayer > 0
                 ? new Msg("log.result.destroyed_dmg", attacker, target, r.DamageToDefenderPlayer)
                 : new Msg("log.result.destroyed", attacker, target),
-            CombatOutcome.AttackerLoses => new Msg("log.result.lost", attacker, target, r.DamageToAttackerPlayer),
-            CombatOutcome.Tie => new Msg("log.result.both", attacker, target),
+            CombatOutcome.AttackerDestroyed => new Msg("log.result.lost", attacker, target, r.DamageToAttackerPlayer),
+            CombatOutcome.BothDestroyed => new Msg("log.result.both", attacker, target),
             _ => r.DamageToAttackerPlayer > 0
                 ? new Msg("log.result.holds", target, r.DamageToAttackerPlayer)
                 : new Msg("log.result.nothing", attacker, target)
@@ -1111,7 +1111,7 @@ namespace Nanobot.UI
             CardDefinition def = card.Definition;
             string name = Loc.CardName(def);
             // A station is shown by name alone, with no numbers.
-            if (def.Type == CardType.Station) return name;     // a station has no numbers
+            if (def.Type == CardType.BotStation) return name;     // a station has no numbers
             int attack = StatCalculator.Compute(Stat.Attack, def.BaseAttack, card.AttackLevelBonus, card.Modifiers).Final;
             int defense = StatCalculator.Compute(Stat.Defense, def.BaseDefense, card.DefenseLevelBonus, card.Modifiers).Final;
             return Loc.T("ui.strip.grave", name, attack, defense);
@@ -1144,7 +1144,7 @@ namespace Nanobot.UI
         {
             var def = card.Definition;
             // Only these four types show attack and defense on the face.
-            bool hasStats = def.Type is CardType.TempBug or CardType.LongBug or CardType.Virus or CardType.Bot;
+            bool hasStats = def.Type is CardType.Combat or CardType.Shooter or CardType.Mage or CardType.Hero;
             string shortType = Loc.T("type." + def.Type.ToString().ToLowerInvariant());
             string faction = Loc.T("faction." + def.Faction.ToString().ToLowerInvariant());
             string typeLine = def.Alignment == Alignment.None ? Loc.T("card.typeline", shortType, faction)
@@ -1155,7 +1155,7 @@ namespace Nanobot.UI
                 Level = card.Level, HasLevel = LevelGrowth.HasLevels(def.Type), HasStats = hasStats,
                 Attack = field != null ? _game.AttackValue(field) : StatCalculator.Compute(Stat.Attack, def.BaseAttack, card.AttackLevelBonus, card.Modifiers).Final,
                 Defense = field != null ? _game.DefenseValue(field) : StatCalculator.Compute(Stat.Defense, def.BaseDefense, card.DefenseLevelBonus, card.Modifiers).Final,
-                StationText = def.Type == CardType.Station ? Loc.T("card.station_text") : "",
+                StationText = def.Type == CardType.BotStation ? Loc.T("card.station_text") : "",
                 Description = Loc.CardSkill(def),
                 PositionText = field == null ? "" : Loc.T(field.Position == Position.Attack ? "pos.attack" : "pos.defense"),
                 Color = _theme.CardColor(def, card.Level)
@@ -1181,7 +1181,7 @@ namespace Nanobot.UI
         private string DescribeCard(CardInstance card)
         {
             CardDefinition def = card.Definition;
-            if (def.Type == CardType.Station) return Loc.CardSkill(def);
+            if (def.Type == CardType.BotStation) return Loc.CardSkill(def);
             return Loc.T("ui.detail.base", card.Level, def.BaseAttack + card.AttackLevelBonus, def.BaseDefense + card.DefenseLevelBonus, GameState.CostOf(card))
                    + Breakdown(Stat.Attack, card.Modifiers, def.BaseAttack, card.AttackLevelBonus, 0)
                    + Breakdown(Stat.Defense, card.Modifiers, def.BaseDefense, card.DefenseLevelBonus, 0);
@@ -1209,7 +1209,7 @@ namespace Nanobot.UI
         private string DescribeField(FieldCard field)
         {
             CardDefinition def = field.Card.Definition;
-            if (def.Type == CardType.Station) return DescribeCard(field.Card); // the station view
+            if (def.Type == CardType.BotStation) return DescribeCard(field.Card); // the station view
             return Loc.T("ui.detail.field", field.Card.Level, GameState.CostOf(field.Card),
                        _game.AttackValue(field), _game.DefenseValue(field))
                    + Breakdown(Stat.Attack, field.Modifiers, def.BaseAttack,

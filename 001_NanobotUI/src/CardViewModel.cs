@@ -36,10 +36,10 @@ namespace Nanobot.UI
         {
             CardDefinition d = card.Definition;
             // These four types show attack and defence; every other type leaves HasStats false.
-            bool likeNanorobot = d.Type == CardType.Nanorobot || d.Type == CardType.Hero
-                || d.Type == CardType.HighClassHero || d.Type == CardType.NanorobotSpecial;
-            // Keys are built from lowercased enum names, so CardType.Nanorobot looks up
-            // "type.nanorobot". Renaming an enum member changes the key.
+            bool likeNanorobot = d.Type == CardType.Combat || d.Type == CardType.Shooter
+                || d.Type == CardType.Mage || d.Type == CardType.Hero;
+            // Keys are built from lowercased enum names, so CardType.Combat looks up
+            // "type.combat". Renaming an enum member changes the key.
             string type = Loc.T("type." + d.Type.ToString().ToLowerInvariant());
             string faction = Loc.T("faction." + d.Faction.ToString().ToLowerInvariant());
             // The alignment part is added only when the card has one, and it uses a separate
@@ -62,7 +62,7 @@ namespace Nanobot.UI
                 HasStats = likeNanorobot,
                 Attack = attack,
                 Defense = defense,
-                StationText = d.Type == CardType.Station ? Loc.T("card.station_text") : "",
+                StationText = d.Type == CardType.BotStation ? Loc.T("card.station_text") : "",
                 Description = Loc.CardSkill(d),
                 PositionText = footer,
                 Color = theme.CardColor(d, card.Level),

@@ -18,7 +18,7 @@ namespace Nanobot.UI
         private const float MinScale = 0.5f;
         private static readonly Color Gold = new Color(0.95f, 0.8f, 0.2f, 1);
         private static readonly Color BackFill = new Color(0.12f, 0.13f, 0.19f, 1);
-        private static readonly CardType[] TypeOrder = { CardType.Boss, CardType.Attack, CardType.Defend, CardType.Buff, CardType.Debuff, CardType.Power, CardType.Status };
+        private static readonly CardType[] TypeOrder = { CardType.Hero, CardType.Combat, CardType.Shooter, CardType.Mage, CardType.Magic, CardType.Field, CardType.BotStation };
 
         private sealed class Mini
         {

@@ -26,7 +26,7 @@ namespace Nanobot.UI
         /// <summary>Нов профил с началните карти.</summary>
         public static PlayerProfile NewProfile(CardLibrary library)
         {
-            return PlayerProfile.NewStarter(library, Faction.Good);
+            return PlayerProfile.NewStarter(library, Faction.Corporations);
         }
 
         /// <summary>Зарежда профила. Първо се опитва текущият формат, после резервното копие, после формата от преди.</summary>

@@ -104,7 +104,7 @@ namespace Nanobot.UI
             {
                 CardType.Combat => CardCombat,
                 CardType.Shooter => CardShooter,
-                CardType.Mage or CardType.ToughMage => CardMage,
+                CardType.Mage => CardMage,
                 CardType.Magic => CardMagic,
                 CardType.Field => CardField,
                 _ => CardHero,

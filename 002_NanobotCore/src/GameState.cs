@@ -121,7 +121,7 @@ namespace Nanobot.Core
             CheckGameOver();
         }
 
-        public int AttackValue(FieldCard card, bool isAttacking)
+        public int AttackValue(FieldCard card, bool isAttacking = false)
         {
             CardDefinition def = card.Card.Definition;
             StatBreakdown b = StatCalculator.Compute(Stat.Attack, def.BaseAttack, card.Card.AttackLevelBonus, card.Modifiers, isAttacking);

@@ -45,7 +45,7 @@ namespace Nanobot.Core
     {
         /// <summary>Effective value of a stat for a card. isAttacking is true for the attack stat of a card in the Attack position.</summary>
         public static StatBreakdown Compute(Stat stat, int baseValue, int levelBonus,
-            IEnumerable<StatModifier> modifiers, bool isAttacking)
+            IEnumerable<StatModifier> modifiers, bool isAttacking = false)
         {
             var lines = new List<BreakdownLine>();
             // decimal keeps factors like 1.5 exact through every step.
