@@ -40,7 +40,7 @@ namespace UnityEngine
 
         public Transform transform { get; private set; }
         public bool activeSelf => _active;
-        public bool activeInHierarchy => _active && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
+        internal bool activeInHierarchy => _active && (transform.parentTransform == null || transform.parentTransform.gameObject.activeInHierarchy);
         public void SetActive(bool value) => _active = value;
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
@@ -133,7 +133,6 @@ namespace UnityEngine
         internal Transform parentTransform;
         internal readonly List<Transform> children = new List<Transform>();
 
-        public Transform parent => parentTransform;
         public Vector3 localScale { get; set; } = Vector3.one;
         public Quaternion localRotation { get; set; } = Quaternion.identity;
 
@@ -222,7 +221,7 @@ namespace UnityEngine
 
     public sealed class Camera : Behaviour { }
 
-    public enum RenderMode { ScreenSpaceOverlay, ScreenSpaceCamera, WorldSpace }
+    public enum RenderMode { ScreenSpaceOverlay }
 
     public sealed class Canvas : Behaviour
     {
@@ -241,7 +240,7 @@ namespace UnityEngine
 
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
 
-    public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
+    public enum FontStyle { Normal, Bold, Italic }
 
     public enum RuntimeInitializeLoadType { AfterSceneLoad, BeforeSceneLoad }
 

@@ -58,8 +58,6 @@ namespace UnityEngine.UI
     {
         private readonly List<Vector3> _positions = new List<Vector3>();
         private readonly List<int> _indices = new List<int>();
-        public int currentVertCount => _positions.Count;
-        public int currentIndexCount => _indices.Count;
         public void Clear() { _positions.Clear(); _indices.Clear(); }
         public void AddVert(Vector3 position, Color color, Vector4 uv0) => _positions.Add(position);
         public void AddTriangle(int idx0, int idx1, int idx2)
