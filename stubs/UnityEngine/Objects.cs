@@ -47,8 +47,7 @@ namespace UnityEngine
 
         public T AddComponent<T>() where T : Component, new()
         {
-            if (typeof(T) == typeof(RectTransform) || (typeof(UI.Graphic).IsAssignableFrom(typeof(T)) || typeof(T) == typeof(Canvas))
-                && !(transform is RectTransform))
+            if (typeof(T) == typeof(RectTransform) || typeof(T) == typeof(Canvas) || typeof(UI.Graphic).IsAssignableFrom(typeof(T)))
                 UseRectTransform();
             if (typeof(T) == typeof(RectTransform)) return (T)(Component)transform;
             var component = new T { gameObject = this };
