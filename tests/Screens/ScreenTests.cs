@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using Nanobot.UI;
+using UnityEngine;
 using Xunit;
 using static Nanobot.Tests.Screens.GameRun;
 
@@ -36,6 +37,22 @@ namespace Nanobot.Tests.Screens
             Assert.True(game.Shows("> " + T("log.place", "Enforcer")));
             Assert.True(game.Shows(T("ui.box.bots", 3, 0, 1)));
             Assert.True(game.Shows(T("ui.box.deck_you", 7)));
+        }
+
+        [Fact]
+        public void Escape_and_a_right_click_drop_a_picked_deck_card()
+        {
+            using var game = new GameRun();
+            game.ShowFaces();
+
+            foreach (var drop in new[] { "key escape", "rightclick" })
+            {
+                game.Click("Corp Guard");
+                Assert.False(game.Shows(T("ui.msg.pick_card_first")));
+                game.Do(drop);
+                game.ClickText(T("ui.row.front"));
+                Assert.True(game.Shows(T("ui.msg.pick_card_first")), drop);
+            }
         }
 
         [Fact]
@@ -220,6 +237,36 @@ namespace Nanobot.Tests.Screens
 
             Assert.True(game.Shows(T("ui.box.euros", 42)));
             Assert.Contains(game.SavedProfile().Collection, c => c.Definition.Id == "corp_titan");
+        }
+
+        [Fact]
+        public void A_damaged_profile_falls_back_to_the_backup_and_an_old_plain_profile_is_migrated()
+        {
+            using var game = new GameRun();
+            game.Type("/add euros 42");
+            game.Type("/add euros 8");
+            game.Do("quit");
+            string main = Path.Combine(game.Data, "profile.nbp");
+            byte[] bytes = File.ReadAllBytes(main);
+            bytes[bytes.Length / 2] ^= 1;
+            File.WriteAllBytes(main, bytes);
+
+            game.Restart();
+            Assert.True(game.Shows(T("ui.box.euros", 42)));
+
+            game.Type("/give corp_titan");
+            string legacyJson = JsonUtility.ToJson(game.SavedProfile().ToData());
+            game.Do("quit");
+            foreach (var file in Directory.GetFiles(game.Data)) File.Delete(file);
+            string legacy = Path.Combine(game.Data, "profile.json");
+            File.WriteAllText(legacy, legacyJson);
+
+            game.Restart();
+            Assert.True(game.Shows(T("ui.box.euros", 42)));
+            Assert.Contains(game.SavedProfile().Collection, c => c.Definition.Id == "corp_titan");
+            Assert.False(File.Exists(legacy));
+            Assert.True(File.Exists(legacy + ".old"));
+            Assert.Equal("NBP1", Encoding.ASCII.GetString(File.ReadAllBytes(main), 0, 4));
         }
     }
 }
