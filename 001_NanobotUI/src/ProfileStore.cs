@@ -149,6 +149,7 @@ namespace Nanobot.UI
             {
                 stored = Guid.NewGuid().ToString("N");
                 PlayerPrefs.SetString("nanobot.device", stored);
+                PlayerPrefs.Save();
             }
             return stored;
         }

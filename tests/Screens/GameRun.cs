@@ -20,10 +20,11 @@ namespace Nanobot.Tests.Screens
 
         public GameRun() => Restart();
 
-        /// <summary>Quits the running player, as a person would, and starts it again.</summary>
-        public void Restart()
+        /// <summary>Quits the running player, as a person would, and starts it again; killed leaves it
+        /// without quitting, as a crash does.</summary>
+        public void Restart(bool killed = false)
         {
-            if (Player != null && !Player.Quit) Do("quit");
+            if (!killed && Player != null && !Player.Quit) Do("quit");
             Player = new Player(Data, LanguageFileTests.ResourcesFolder());
             Player.Start(typeof(GameBootstrap).Assembly);
         }

@@ -233,6 +233,9 @@ namespace Nanobot.Tests.Screens
             game.Type("/add euros 42");
             game.Type("/give corp_titan");
 
+            game.Restart(killed: true);
+            Assert.True(game.Shows(T("ui.box.euros", 42)));
+
             game.Restart();
 
             Assert.True(game.Shows(T("ui.box.euros", 42)));
